@@ -29,7 +29,7 @@ namespace MultiMethods
 
 		public static object CreateInstance(Type type)
 		{
-			TypeBuilder builder = module.DefineType(type.Name + "Impl", TypeAttributes.Public, type);
+			TypeBuilder builder = module.DefineType(type.FullName + "Impl", TypeAttributes.Public, type);
 			MethodInfo[] methods = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderByDescending(m => m.GetParameters().Aggregate(0L, (key, p) => key * 64 + Depth(p.ParameterType))).ToArray();
 			foreach (MethodInfo method in methods.Where(m => m.IsDefined(typeof(MultiMethodAttribute), false)))
 			{
